@@ -81,6 +81,7 @@ public class Game_Manager : MonoBehaviour
         nbEggs = GameObject.Find("nbEgg").GetComponent<Text>();
 
         lianes = new List<GameObject>();
+        Oeuf_Behaviour.nbEggOnScene = 0;
         Scene actualScene = SceneManager.GetActiveScene();
         fxManager = GetComponentInChildren<FX_Manager>();
 
@@ -352,6 +353,7 @@ public class Game_Manager : MonoBehaviour
     {
         isHackInProgress = true;
         hacker.hackerAttackLevel = 1;
+        hacker.hackerAttackProgression = 0;
         headerHacking.text = "< ! > HACKING IN PROGRESS < ! >\nPress SPACE to protect your gears";
         defenceFeedBack.fillAmount = 0;
         defenceEnCours = 0;
