@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 public static class Play
 {
-    public const float FrameLength = 0.02f;
+    const float FrameLength = 0.02f;
     const string Help = "commands: press KEY [SECONDS] | wait SECONDS | egg drop | egg ground | egg clean";
     static readonly Dictionary<string, string> EggHits = new Dictionary<string, string>
     {
