@@ -12,6 +12,10 @@ public class BWEffect : MonoBehaviour {
         material = new Material(Shader.Find("Hidden/BWDiffuse"));
     }
 
+    void OnDestroy () {
+        DestroyImmediate(material);
+    }
+
     // Called by camera to apply image effect
     void OnRenderImage (RenderTexture source, RenderTexture destination) {
         // Zero intensity copies the frame unchanged and skips the material pass.

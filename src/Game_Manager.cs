@@ -457,6 +457,7 @@ public class Game_Manager : MonoBehaviour
         }
 
         headerHacking.text = "DEFAITE : Victoire du Hacker";
+        CancelInvoke();
 
         StartCoroutine(DefaiteHacker());
 

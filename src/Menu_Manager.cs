@@ -10,6 +10,7 @@ public class Menu_Manager : MonoBehaviour
         {
             // Build index 1 loads on the frame any key goes down.
             SceneManager.LoadSceneAsync(1);
+            enabled = false;
         }
     }
 }

@@ -273,6 +273,8 @@ public class GameTests
         Run("wait 5");
         Assert.Equal("Hackers will bring peace and humanity to this world.\nYou have saved this world's humanity.", Text("Introduction"));
         Assert.Equal("Press Space to Replay", Text("Header"));
+        Run("wait 130");
+        Assert.Equal("MainGameplay", Scene);
         Run("press Space");
         Assert.Equal("Menu", Scene);
         Run("press Space", "wait 3", "press Space", "wait 6", "press Space", "wait 1.1");

@@ -33,12 +33,12 @@ namespace UnityEngine
             foreach (var b in Behaviours(0)) { b.state = 1; Call(b, "Awake"); }
             foreach (var b in Behaviours(1)) { b.state = 2; Call(b, "Start"); }
             physics?.Invoke();
-            foreach (var b in Behaviours(2)) Call(b, "Update");
+            foreach (var b in Behaviours(2).Where(b => b.enabled)) Call(b, "Update");
             foreach (var r in routines.ToArray())
             {
                 if (routines.Contains(r) && r.ready()) Step(r);
             }
-            foreach (var b in Behaviours(2)) Call(b, "LateUpdate");
+            foreach (var b in Behaviours(2).Where(b => b.enabled)) Call(b, "LateUpdate");
             Render();
             foreach (var d in doomed.ToArray())
             {
@@ -69,6 +69,7 @@ namespace UnityEngine
         internal static void Kill(GameObject obj)
         {
             GameObject.all.Remove(obj);
+            foreach (var b in obj.components.OfType<MonoBehaviour>().Where(b => b.state > 0)) Call(b, "OnDestroy");
             routines.RemoveAll(r => r.owner.gameObject == obj);
             obj.transform.SetParent(null);
             foreach (var child in obj.transform.children.ToArray()) Kill(child.gameObject);

@@ -46,6 +46,9 @@ namespace UnityEngine
         /// <summary>The object goes at the end of the frame, or t seconds later.</summary>
         public static void Destroy(GameObject obj, float t = 0f) => Engine.doomed.Add((obj, Time.now + t));
 
+        /// <summary>A material holds no engine resource here, so there is nothing more to release.</summary>
+        public static void DestroyImmediate(Object obj) { }
+
         /// <summary>The active objects of the scene, in creation order.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object =>
             GameObject.Live().SelectMany(g => g.components.OfType<T>()).ToArray();
@@ -163,6 +166,9 @@ namespace UnityEngine
     {
         /// <summary>0 until Awake, 1 until Start, then 2.</summary>
         internal int state;
+
+        /// <summary>A disabled behaviour gets no Update or LateUpdate.</summary>
+        public bool enabled = true;
 
         /// <summary>Runs the routine at once up to its first yield.</summary>
         public void StartCoroutine(IEnumerator routine) => Engine.Start(this, routine, false);
